@@ -44,7 +44,7 @@ class Program
                 bool adsAddError = adsSum.AddPlcSymbol(plcName);
                 if (adsAddError)
                 {
-                    AnsiConsole.MarkupLine($"{plcName} [bold red]에 접속할 수 있는 PLC 데이터가 아닙니다.[/]");
+                    AnsiConsole.MarkupLine($"{Markup.Escape(plcName)} [bold red]에 접속할 수 있는 PLC 데이터가 아닙니다.[/]");
                     return;
                 }
             }
