@@ -58,8 +58,8 @@ public class ProgramTests
         WaitFor(process, "DDCurrentPos", "1.5000", "REAL", "2.25000000", "LREAL", "0A FF", "ARRAY OF BYTE");
 
         process.StandardInput.Write('\x03');
+        WaitFor(process, "程序已安全退出");
         Assert.True(process.WaitForExit(10000));
-        Assert.Contains("程序已安全退出", Screen());
     }
 
     [Fact]
