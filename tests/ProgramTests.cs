@@ -67,7 +67,7 @@ public class ProgramTests
     {
         using var process = Start("002_SumSymbolTest", ".ADR.16#4020_0000,16#134,2,8\tDINT\t4321\n");
 
-        WaitFor(process, "4321", "Int32");
+        WaitFor(process, "4321", "Int32", "THIS-PC(차트  생산량):", "차 트  생산량");
         process.Kill(true);
     }
 

@@ -18,8 +18,8 @@ class Program
 {
     static async Task Main(string[] args)
     {
-        // The order of this list matters, because the row loop below compares the symbol index
-        // against its length.
+        // The order of this list matters, because the row loop below treats the first three
+        // symbols (=> 0 to => 2) as group rows.
         string[] testPlc = TestPlc();
 
         AdsSumSymbol adsSum = new AdsSumSymbol();
@@ -94,12 +94,10 @@ class Program
 
                                     string result =  Convert.ToString(value); 
 
-                                    // Symbols at index 0 through testPlc.Length - 1 show their
-                                    // path in the first column. Any later index shows it in
-                                    // instancePath instead. For example, with 53 names, index 52
-                                    // is the last that fills the first column.
-                                    String group_name    = (i <= (testPlc.Length - 1)) ? symbol.Symbol.InstancePath : "";
-                                    String instancePath  = (i > (testPlc.Length - 1)) ? symbol.Symbol.InstancePath : "";
+                                    // Symbols at index 0 through 2 show their path in the first
+                                    // column. Any later index shows it in instancePath instead.
+                                    String group_name    = (i <= 2) ? symbol.Symbol.InstancePath : "";
+                                    String instancePath  = (i > 2) ? symbol.Symbol.InstancePath : "";
 
                                     String plc_row       = String.Empty;
                                     String plc_comment   = String.Empty;
@@ -113,7 +111,7 @@ class Program
                                         // Group 1 captures the buffer index digits and group 2
                                         // captures the text after the marker. If there is no
                                         // match, both stay empty.
-                                        var match = System.Text.RegularExpressions.Regex.Match(instancePath,@"PmD_g_btPMachineBuffer\[(\d+)\]✨\s*(.*)");
+                                        var match = System.Text.RegularExpressions.Regex.Match(instancePath,@"PmD_g_btPMachineBuffer\[(\d+)\] ✨\s*(.*)");
 
                                         if (match.Success)
                                         {
