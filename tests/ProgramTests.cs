@@ -8,9 +8,10 @@ namespace SumSymbolTest.Tests;
 /// Starts each built program as a user does, in a 200-column terminal, on a symbol table that the
 /// test writes: the shipped table with the test's own lines after it (a later line of a path wins).
 /// </summary>
-public class ProgramTests
+public class ProgramTests : IDisposable
 {
     private readonly StringBuilder _screen = new StringBuilder();
+    private Process? _process;
 
     private Process Start(string program, string ownLines, string? leftOut = null)
     {
@@ -27,7 +28,7 @@ public class ProgramTests
             RedirectStandardOutput = true,
             Environment = { ["PLC_SYMBOLS"] = table },
         };
-        var process = Process.Start(start)!;
+        var process = _process = Process.Start(start)!;
         process.OutputDataReceived += (_, e) => { lock (_screen) _screen.AppendLine(e.Data); };
         process.BeginOutputReadLine();
         return process;
@@ -44,6 +45,13 @@ public class ProgramTests
         foreach (var text in texts) Assert.Contains(text, Screen());
     }
 
+    /// <summary>Ends a program that a failed or finished test left running.</summary>
+    public void Dispose()
+    {
+        if (_process is { HasExited: false }) _process.Kill(true);
+        _process?.Dispose();
+    }
+
     private string Screen()
     {
         lock (_screen) return _screen.ToString();
@@ -52,7 +60,7 @@ public class ProgramTests
     [Fact]
     public void Program001_ShowsFormattedValuesAndTypes_AndStopsOnCtrlC()
     {
-        using var process = Start("001_SumSymbolTest",
+        var process = Start("001_SumSymbolTest",
             "DDCurrentPos\tREAL\t1.5\nDDArmLen\tLREAL\t2.25\nDDCurveSize\tARRAY OF BYTE\t0a ff\n");
 
         WaitFor(process, "DDCurrentPos", "1.5000", "REAL", "2.25000000", "LREAL", "0A FF", "ARRAY OF BYTE");
@@ -65,16 +73,15 @@ public class ProgramTests
     [Fact]
     public void Program002_ShowsValuesTypesAndBufferLabels()
     {
-        using var process = Start("002_SumSymbolTest", ".ADR.16#4020_0000,16#134,2,8\tDINT\t4321\n");
+        var process = Start("002_SumSymbolTest", ".ADR.16#4020_0000,16#134,2,8\tDINT\t4321\n");
 
         WaitFor(process, "4321", "Int32", "THIS-PC(차트  생산량):", "차 트  생산량");
-        process.Kill(true);
     }
 
     [Fact]
     public void Program002_EndsOnANameThatThePlcLacks()
     {
-        using var process = Start("002_SumSymbolTest", "", "   PmD_g_btPMachineBuffer[141]");
+        var process = Start("002_SumSymbolTest", "", "   PmD_g_btPMachineBuffer[141]");
 
         WaitFor(process, "PmD_g_btPMachineBuffer[141] ✨굵　기", "에 접속할 수 있는 PLC 데이터가 아닙니다.");
         Assert.True(process.HasExited);
