@@ -61,9 +61,10 @@ public class ProgramTests : IDisposable
     public void Program001_ShowsFormattedValuesAndTypes_AndStopsOnCtrlC()
     {
         var process = Start("001_SumSymbolTest",
-            "DDCurrentPos\tREAL\t1.5\nDDArmLen\tLREAL\t2.25\nDDCurveSize\tARRAY OF BYTE\t0a ff\n");
+            "DDCurrentPos\tREAL\t1.5\nDDArmLen\tLREAL\t2.25\nDDCurveSize\tARRAY OF BYTE\t0a ff\n" +
+            "RdMachMessage\tSTRING\t[E1] Ready\n");
 
-        WaitFor(process, "DDCurrentPos", "1.5000", "REAL", "2.25000000", "LREAL", "0A FF", "ARRAY OF BYTE");
+        WaitFor(process, "DDCurrentPos", "1.5000", "REAL", "2.25000000", "LREAL", "0A FF", "ARRAY OF BYTE", "[E1] Ready");
 
         process.StandardInput.Write('\x03');
         WaitFor(process, "程序已安全退出");
@@ -73,9 +74,10 @@ public class ProgramTests : IDisposable
     [Fact]
     public void Program002_ShowsValuesTypesAndBufferLabels()
     {
-        var process = Start("002_SumSymbolTest", ".ADR.16#4020_0000,16#134,2,8\tDINT\t4321\n");
+        var process = Start("002_SumSymbolTest", ".ADR.16#4020_0000,16#134,2,8\tDINT\t4321\n" +
+            "   PmD_g_btPMachineBuffer[135] ✨절 단  수 량\tSTRING\t[ok]\n");
 
-        WaitFor(process, "4321", "Int32", "THIS-PC(차트  생산량):", "차 트  생산량");
+        WaitFor(process, "4321", "Int32", "THIS-PC(차트  생산량):", "차 트  생산량", "[ok]");
     }
 
     [Fact]

@@ -40,8 +40,8 @@ class Program
                 {
                     var result = adsSum.AddPlcSymbol(symbol.Trim());
                     AnsiConsole.MarkupLine(result
-                        ? $"[green]成功添加变量: {symbol}[/]"
-                        : $"[red]添加变量失败: {symbol}[/]");
+                        ? $"[green]成功添加变量: {Markup.Escape(symbol)}[/]"
+                        : $"[red]添加变量失败: {Markup.Escape(symbol)}[/]");
                 }
             });
         
@@ -107,9 +107,9 @@ class Program
                                     // Values come from GetValueByName on the UI thread, while the
                                     // read task may be inside SumRead at the same moment.
                                     table.AddRow(
-                                        $"[bold green]{symbol.Name}[/]",
-                                        $"[yellow]{GetSafeValue(adsSum.GetValueByName(symbol.Name))}[/]",
-                                        $"[blue]{symbol.TypeName}[/]"
+                                        $"[bold green]{Markup.Escape(symbol.Name)}[/]",
+                                        $"[yellow]{Markup.Escape(GetSafeValue(adsSum.GetValueByName(symbol.Name)))}[/]",
+                                        $"[blue]{Markup.Escape(symbol.TypeName)}[/]"
                                     );
                                 }
                                 

@@ -135,15 +135,16 @@ class Program
                                         _     => "미지정 값",
                                     };
 
-                                    // Scaling and unit are fixed placeholder cells.
+                                    // Scaling and unit are fixed placeholder cells. AddRow reads
+                                    // each cell as markup, so the PLC's text is escaped.
                                     table.AddRow(
-                                        $"{group_name}",
+                                        $"{Markup.Escape(group_name)}",
                                         $"{plcRowKorean}",
-                                        $"{symbol.Symbol.Type.ManagedType.Name}", 
+                                        $"{Markup.Escape(symbol.Symbol.Type.ManagedType.Name)}", 
                                         $"해당없음",
-                                        $"{result}", 
+                                        $"{Markup.Escape(result)}", 
                                         $"해당없음",
-                                        $"{plc_comment}"
+                                        $"{Markup.Escape(plc_comment)}"
                                     );
 
                                     break;
