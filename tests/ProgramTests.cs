@@ -12,11 +12,12 @@ public class ProgramTests : IDisposable
 {
     private readonly StringBuilder _screen = new StringBuilder();
     private Process? _process;
+    private string _table = "";
 
     private Process Start(string program, string ownLines, string? leftOut = null)
     {
         var shipped = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "plc-symbols.tsv"));
-        var table = Path.GetTempFileName();
+        var table = _table = Path.GetTempFileName();
         File.WriteAllLines(table, shipped.Where(line => leftOut == null || !line.StartsWith(leftOut)));
         File.AppendAllText(table, ownLines);
 
@@ -68,6 +69,18 @@ public class ProgramTests : IDisposable
 
         process.StandardInput.Write('\x03');
         WaitFor(process, "程序已安全退出");
+        Assert.True(process.WaitForExit(10000));
+    }
+
+    [Fact]
+    public void Program001_EndsAndReportsAReadThatFails()
+    {
+        var process = Start("001_SumSymbolTest", "");
+        WaitFor(process, "01 AB 7F 00");
+
+        // The PLC is gone: the next SumRead throws.
+        File.Delete(_table);
+        WaitFor(process, "FileNotFoundException");
         Assert.True(process.WaitForExit(10000));
     }
 

@@ -66,8 +66,8 @@ class Program
             {
                 try
                 {
-                    // Any exception other than cancellation escapes the loop and faults readTask,
-                    // which Task.WhenAll then rethrows.
+                    // Any exception other than cancellation also stops the UI task and faults
+                    // readTask, which Task.WhenAll then rethrows.
                     adsSum.SumRead();
                     await sumChannel.Writer.WriteAsync("UPDATE", cts.Token);
 
@@ -77,6 +77,11 @@ class Program
                 catch (OperationCanceledException)
                 {
                     break;
+                }
+                catch
+                {
+                    cts.Cancel();
+                    throw;
                 }
             }
         }, cts.Token);
