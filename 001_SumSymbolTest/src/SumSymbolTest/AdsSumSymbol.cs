@@ -29,8 +29,8 @@ public class AdsSumSymbol
 
     public object GetValueByName(string plcName)
     {
-        var symbol = _adsSession.Symbols[plcName] as ISymbol;
-        // Returns null when the name is not found or is not an ISymbol.
+        var symbol = _adsSession.Symbols[plcName];
+        // Returns null when the name is not found.
         return symbol?.ReadValue();
     }
 }
