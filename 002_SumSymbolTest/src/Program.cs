@@ -86,7 +86,7 @@ class Program
                             switch (adsSum._adsSession.Symbols[i].Value)
                             {
                                 // Symbols without a loaded value are skipped without adding a row.
-                                case SymbolUnloadedValue symbol:
+                                case SymbolUnloadedValue:
                                     break;
                                 case SymbolLoadedValue symbol:
                                     if (symbol.Symbol.InstancePath != plcName)
@@ -176,7 +176,7 @@ class Program
         // Local function holding the symbol names that are registered, read and displayed.
         string[] TestPlc()
         {
-            var testPlc = new string[] {
+            return new string[] {
                 ".ADR.16#4020_0000,16#134,2,8", // 차트생산량   : DINT       => 0
                 ".ADR.16#4020_0000,16#136,2,8", // 측정 수량    : DINT       => 1
 
@@ -233,8 +233,6 @@ class Program
                 "   PmD_g_btPMachineBuffer[182] ✨y 축　좌표 ",
                 "   PmD_g_btPMachineBuffer[183] ✨z 축　좌표 "
             };
-
-            return testPlc;
         }
     }
 }

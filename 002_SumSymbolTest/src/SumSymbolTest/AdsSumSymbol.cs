@@ -69,7 +69,7 @@ namespace SumSymbolTest
                 {
                     switch (_adsSession.Symbols[i].Value)
                     {
-                        case SymbolUnloadedValue symbol:
+                        case SymbolUnloadedValue:
                             return result;
                         case SymbolLoadedValue symbol:
                             if (symbol.Symbol.InstancePath == plcName)
