@@ -99,6 +99,6 @@ public class ProgramTests : IDisposable
         var process = Start("002_SumSymbolTest", "", "   PmD_g_btPMachineBuffer[141]");
 
         WaitFor(process, "PmD_g_btPMachineBuffer[141] ✨굵　기", "에 접속할 수 있는 PLC 데이터가 아닙니다.");
-        Assert.True(process.HasExited);
+        Assert.True(process.WaitForExit(10000));
     }
 }
